@@ -45,7 +45,7 @@ public class ItemController : MonoBehaviour
     private void Update()
     {
         // Score items stay still; every other type spins about the world up axis.
-        if(itemType != ItemType.Score)
+        if(itemType != ItemType.Bonus_Score)
         transform.eulerAngles += Vector3.up * rotatingSpeed * Time.deltaTime;
     }
 
@@ -63,7 +63,7 @@ public class ItemController : MonoBehaviour
 
                 ExplodeCoin();
             }
-            else if(itemType == ItemType.Score)
+            else if(itemType == ItemType.Bonus_Score)
             {
                 // Play sound.
                 SoundManager.Instance.PlaySound(SoundManager.Instance.bonusScore, true);

@@ -220,7 +220,7 @@ public class StairController : MonoBehaviour
         var itemControls = GetComponentsInChildren<ItemController>();
         foreach (var itemControl in itemControls)
         {
-            if (itemControl.ItemType == ItemType.BonusScore)
+            if (itemControl.ItemType == ItemType.Bonus_Score)
             {
                 bonusScorePos = itemControl.transform.localPosition;
                 break;
