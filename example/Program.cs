@@ -56,7 +56,7 @@ public static class Program
         return float.Parse(word, CultureInfo.InvariantCulture);
     }
 
-    private static void Run(string[] words)
+    public static void Run(string[] words)
     {
         switch (words[0])
         {

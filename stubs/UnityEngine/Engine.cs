@@ -67,7 +67,7 @@ namespace UnityEngine
             frame++;
             mouseDown = mouseHeld && !mouseWasHeld;
             mouseWasHeld = mouseHeld;
-            TriggerContacts();
+            // As in the engine, scripts made during the last frame start before this frame's physics.
             var behaviours = objects.SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
             foreach (MonoBehaviour mb in behaviours)
             {
@@ -77,6 +77,7 @@ namespace UnityEngine
                     Send(mb, "Start");
                 }
             }
+            TriggerContacts();
             foreach (MonoBehaviour mb in behaviours)
             {
                 if (mb.enableSent && mb.started)

@@ -29,7 +29,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: time, input, trigger contacts, Start and Update, coroutines, then a pending scene load.
+        /// One frame: time, input, Start, trigger contacts, Update, coroutines, then a pending scene load.
         /// </summary>
         public static void Frame()
         {
