@@ -131,6 +131,7 @@ public class JobTests : GameTest
         SteerOff();
         Host.Run(0.5f + Game.ReviveWaitTime);
         Assert.Equal(GameState.GameOver, Game.GameState);
+        Assert.False(Scene.ReviveUI.activeSelf);
 
         Load();
         Type("click PlayBtn");
