@@ -685,13 +685,14 @@ public class GameManager : MonoBehaviour
             }
         }
 
+        // What is out of reach is dropped before the search, which never checks its first entry.
+        activeObstacles.RemoveAll(obstacle => Camera.main.WorldToViewportPoint(obstacle.transform.position).y <= -0.1f);
+
         // Each pass picks the active obstacle with the smallest z, so explosions run
         // nearest-first; the result list is built before any obstacle explodes.
         while (activeObstacles.Count > 0)
         {
             int index = 0;
-            // The search starts from the first entry, so that entry is taken even when it is below
-            // the view, because only indexes from 1 up are checked against the viewport.
             float minDistance = activeObstacles[index].transform.position.z;
 
             for (int i = 1; i < activeObstacles.Count; i++)
@@ -739,6 +740,8 @@ public class GameManager : MonoBehaviour
                 activeCoins.Add(i);
             }
         }
+
+        activeCoins.RemoveAll(coin => Camera.main.WorldToViewportPoint(coin.transform.position).y <= -0.1f);
 
         while (activeCoins.Count > 0)
         {
@@ -811,6 +814,8 @@ public class GameManager : MonoBehaviour
             }
         }
 
+        activeItems.RemoveAll(item => item.transform.position.z <= PlayerController.Instance.transform.position.z + StairSize.z);
+
         while (activeItems.Count > 0)
         {
             int index = 0;
@@ -876,6 +881,8 @@ public class GameManager : MonoBehaviour
             }
         }
 
+        activeStairs.RemoveAll(stair => stair.transform.position.z <= PlayerController.Instance.transform.position.z + StairSize.z);
+
         while (activeStairs.Count > 0)
         {
             int index = 0;
@@ -925,6 +932,8 @@ public class GameManager : MonoBehaviour
                 activeStairs.Add(i);
             }
         }
+
+        activeStairs.RemoveAll(stair => stair.transform.position.z <= PlayerController.Instance.transform.position.z + StairSize.z * 2);
 
         while (activeStairs.Count > 0)
         {

@@ -238,8 +238,8 @@ public class StairController : MonoBehaviour
             }
         }
 
-        // Starts at Count - 1 and is decremented before each spawn, so Count - 2 obstacles are
-        // placed; e.g. with 4 free slots, 2 obstacles are added and 2 slots stay open.
+        // Starts at Count - 1 and is decremented before each spawn, so Count - 1 obstacles are
+        // placed; e.g. with 4 free slots, 3 obstacles are added and 1 slot stays open.
         int count = listTransform.Count - 1;
         while (count > 0)
         {

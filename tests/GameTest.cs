@@ -68,6 +68,17 @@ public abstract class GameTest
     }
 
     /// <summary>
+    /// Ends the program and starts it again on the same save folder.
+    /// </summary>
+    protected void NewRun()
+    {
+        Host.Reset();
+        Host.SetPersistentDataPath(SaveFolder);
+        MainScene.Register();
+        Load();
+    }
+
+    /// <summary>
     /// One typed command, as example/ takes it.
     /// </summary>
     protected static void Type(string line)

@@ -155,10 +155,7 @@ public class JobTests : GameTest
         Assert.Equal("BEST: 4", Scene.BestScoreTxt.text);
         Assert.Equal(new[] { "RestartBtn", "ShareBtn", "DailyRewardBtn", "BestScoreTxt" }, Shown());
         Assert.Equal(Screen.width, Scene.ShareImage.texture.width);
-        Host.Reset();
-        Host.SetPersistentDataPath(SaveFolder);
-        MainScene.Register();
-        Load();
+        NewRun();
         Assert.Equal(4, ScoreManager.Instance.BestScore);
     }
 
@@ -188,7 +185,7 @@ public class JobTests : GameTest
         Assert.Contains(Active<ParticleSystem>(), p => p.name.StartsWith("coin"));
         Host.Run(0.1f);
         Assert.Equal("1", Scene.CoinsTxt.text);
-        Load();
+        NewRun();
         Assert.Equal(1, CoinManager.Instance.Coins);
     }
 
@@ -309,7 +306,7 @@ public class JobTests : GameTest
         Host.Frame();
         Assert.True(Sounds.mute && Music.mute);
         Assert.False(Scene.SoundOnBtn.activeSelf || Scene.MusicOnBtn.activeSelf);
-        Load();
+        NewRun();
         Assert.True(SoundManager.Instance.IsMuted() && SoundManager.Instance.IsMusicOff() && Sounds.mute && Music.mute);
         Type("click ToggleSound");
         Assert.False(Sounds.mute);

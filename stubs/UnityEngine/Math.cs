@@ -270,9 +270,6 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Clamp01(float value) => value < 0 ? 0 : value > 1 ? 1 : value;
-        public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        public static float Min(float a, float b) => a < b ? a : b;
-        public static float Max(float a, float b) => a > b ? a : b;
 
         /// <summary>
         /// 2-D gradient noise from 0 to 1: smooth, 0.5 at whole coordinates, repeating every 256 units.

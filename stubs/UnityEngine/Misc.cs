@@ -54,7 +54,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Saved ints, floats and strings, kept in PlayerPrefs.json under persistentDataPath and written on every change.
+    /// Saved ints and strings, kept in PlayerPrefs.json under persistentDataPath and written on every change.
     /// </summary>
     public static class PlayerPrefs
     {
@@ -76,11 +76,7 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Data.Ints.TryGetValue(key, out int v) ? v : defaultValue;
 
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.Floats.TryGetValue(key, out float v) ? v : defaultValue;
-
         public static string GetString(string key, string defaultValue = "") => Data.Strings.TryGetValue(key, out string v) ? v : defaultValue;
-
-        public static bool HasKey(string key) => Data.Ints.ContainsKey(key) || Data.Floats.ContainsKey(key) || Data.Strings.ContainsKey(key);
 
         public static void SetInt(string key, int value)
         {
@@ -89,23 +85,10 @@ namespace UnityEngine
             Save();
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Remove(key);
-            Data.Floats[key] = value;
-            Save();
-        }
-
         public static void SetString(string key, string value)
         {
             Remove(key);
             Data.Strings[key] = value;
-            Save();
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Remove(key);
             Save();
         }
 
@@ -118,7 +101,6 @@ namespace UnityEngine
         private static void Remove(string key)
         {
             Data.Ints.Remove(key);
-            Data.Floats.Remove(key);
             Data.Strings.Remove(key);
         }
 
@@ -130,7 +112,6 @@ namespace UnityEngine
         private sealed class Store
         {
             public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
         }
     }
@@ -141,8 +122,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
 
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     }
