@@ -15,8 +15,6 @@ public class MainScene
 {
     public static readonly Vector3 StairSize = new Vector3(5, 1, 3);
 
-    public GameObject Player;
-    public Transform FirstStair;
     public Material WaterMaterial;
     public GameObject GameplayUI;
     public GameObject ReviveUI;
@@ -30,7 +28,6 @@ public class MainScene
     public GameObject SoundOnBtn;
     public GameObject MusicOnBtn;
     public GameObject[] Hearts = new GameObject[3];
-    public Text ScoreTxt;
     public Text CoinsTxt;
     public Text BestScoreTxt;
     public Text DailyRewardTxt;
@@ -60,7 +57,7 @@ public class MainScene
         var stairMaterial = Plain(new Color(0.9f, 0.9f, 0.9f));
 
         // The player comes first, so its Start (PlayerPrepare) runs before GameManager's.
-        scene.BuildPlayer();
+        BuildPlayer();
 
         var characters = new GameObject[2];
         for (int i = 0; i < characters.Length; i++)
@@ -72,7 +69,7 @@ public class MainScene
             characters[i] = Host.Prefab(character);
         }
 
-        scene.FirstStair = Shape("FirstStair", stairMesh, stairMaterial, StairSize).transform;
+        var firstStair = Shape("FirstStair", stairMesh, stairMaterial, StairSize).transform;
         scene.WaterMaterial = Plain(new Color(0.2f, 0.5f, 0.9f));
 
         var game = new GameObject("GameManager").AddComponent<GameManager>();
@@ -102,7 +99,7 @@ public class MainScene
             var particle = Host.Prefab(new GameObject(effect + "Explode")).AddComponent<ParticleSystem>();
             Set(game, effect + "ExplodePrefab", particle);
         }
-        Set(game, "firstStair", scene.FirstStair);
+        Set(game, "firstStair", firstStair);
         Set(game, "stairPrefab", StairPrefab(stairMesh, stairMaterial));
         var fadingStair = Shape("FadingStair", stairMesh, Plain(new Color(1, 1, 1, 0.6f)), null);
         fadingStair.AddComponent<FadingStairController>();
@@ -150,13 +147,13 @@ public class MainScene
     /// the ball without its spin: the camera above and behind, the trigger two stairs back and down, so that it
     /// meets each stair the ball has passed.
     /// </summary>
-    private void BuildPlayer()
+    private static void BuildPlayer()
     {
-        Player = Shape("Player", null, null, Vector3.one * 0.8f);
-        Player.tag = "Player";
-        Player.transform.position = new Vector3(0, 1, 0);
-        var shadow = Child("FakeShadow", Player, new Vector3(0, -0.49f, 0));
-        var trail = Child("Trail", Player, Vector3.zero);
+        var player = Shape("Player", null, null, Vector3.one * 0.8f);
+        player.tag = "Player";
+        player.transform.position = new Vector3(0, 1, 0);
+        var shadow = Child("FakeShadow", player, new Vector3(0, -0.49f, 0));
+        var trail = Child("Trail", player, Vector3.zero);
         var camera = Child("Main Camera", trail, new Vector3(0, 6, -8));
         camera.tag = "MainCamera";
         camera.transform.localRotation = Quaternion.Euler(30, 0, 0);
@@ -166,7 +163,7 @@ public class MainScene
         var trigger = respawn.AddComponent<BoxCollider>();
         trigger.size = new Vector3(20, 0.5f, 0.5f);
         trigger.isTrigger = true;
-        var control = Player.AddComponent<PlayerController>();
+        var control = player.AddComponent<PlayerController>();
         Set(control, "fakeShadow", shadow.transform);
         Set(control, "trail", trail.transform);
     }
@@ -177,7 +174,7 @@ public class MainScene
         CoinsTxt = Child("CoinsTxt", canvas, Vector3.zero).AddComponent<Text>();
 
         GameplayUI = Child("GameplayUI", canvas, Vector3.zero);
-        ScoreTxt = Child("ScoreTxt", GameplayUI, Vector3.zero).AddComponent<Text>();
+        var scoreTxt = Child("ScoreTxt", GameplayUI, Vector3.zero).AddComponent<Text>();
         for (int i = 0; i < Hearts.Length; i++)
         {
             Hearts[i] = Child("Heart_" + i, GameplayUI, Vector3.zero);
@@ -223,7 +220,7 @@ public class MainScene
         var ui = canvas.AddComponent<UIManager>();
         var fields = new Dictionary<string, object>
         {
-            { "gameplayUI", GameplayUI }, { "scoreTxt", ScoreTxt }, { "coinsTxt", CoinsTxt },
+            { "gameplayUI", GameplayUI }, { "scoreTxt", scoreTxt }, { "coinsTxt", CoinsTxt },
             { "heart_0", Hearts[0] }, { "heart_1", Hearts[1] }, { "heart_2", Hearts[2] }, { "magnetTimeImg", MagnetTimeImg },
             { "reviveUI", ReviveUI }, { "reviveCoverImg", ReviveCoverImg }, { "gameOverUI", GameOverUI },
             { "gameNameTxt", GameNameTxt.GetComponent<Text>() }, { "bestScoreTxt", BestScoreTxt }, { "shareImage", ShareImage },

@@ -94,7 +94,7 @@ public static class Program
     /// <summary>
     /// A button press: the button's sound, then the UIManager method the button is wired to.
     /// </summary>
-    public static void Click(string name, params object[] args)
+    private static void Click(string name, object[] args)
     {
         var method = typeof(UIManager).GetMethod(name);
         if (UIManager.Instance == null || method == null)

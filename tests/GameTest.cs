@@ -83,15 +83,7 @@ public abstract class GameTest
     /// </summary>
     protected static void Type(string line)
     {
-        var words = line.Split(' ');
-        if (words[0] == "click")
-        {
-            Program.Click(words[1], words.Skip(2).Select(w => (object)float.Parse(w)).ToArray());
-        }
-        else
-        {
-            Program.Run(words);
-        }
+        Program.Run(line.Split(' '));
     }
 
     protected static List<StairController> Stairs()
