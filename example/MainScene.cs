@@ -39,6 +39,12 @@ public class MainScene
     public Animator SettingAnim;
     public Animator ServicesAnim;
 
+    /// <summary>
+    /// The buttons a player can press: each button's object, the UIManager method its click is wired to, and the
+    /// argument that it passes.
+    /// </summary>
+    public readonly List<(GameObject Button, string Method, object[] Args)> Buttons = new List<(GameObject, string, object[])>();
+
     public static MainScene Last { get; private set; }
 
     /// <summary>
@@ -145,7 +151,8 @@ public class MainScene
     /// <summary>
     /// The ball stands on the first stair. The camera and the Respawn trigger ride under the trail, which follows
     /// the ball without its spin: the camera above and behind, the trigger two stairs back and down, so that it
-    /// meets each stair the ball has passed.
+    /// meets each stair the ball has passed. The trail still takes one spin step a frame, which tilts it further at
+    /// faster hops and lifts the trigger; it is tall enough to meet the stairs at every hop speed.
     /// </summary>
     private static void BuildPlayer()
     {
@@ -161,7 +168,7 @@ public class MainScene
         var respawn = Child("Respawn", trail, new Vector3(0, -3, -6.5f));
         respawn.tag = "Respawn";
         var trigger = respawn.AddComponent<BoxCollider>();
-        trigger.size = new Vector3(20, 0.5f, 0.5f);
+        trigger.size = new Vector3(20, 3, 0.5f);
         trigger.isTrigger = true;
         var control = player.AddComponent<PlayerController>();
         Set(control, "fakeShadow", shadow.transform);
@@ -184,6 +191,8 @@ public class MainScene
 
         ReviveUI = Child("ReviveUI", canvas, Vector3.zero);
         ReviveCoverImg = Child("ReviveCoverImg", ReviveUI, Vector3.zero).AddComponent<Image>();
+        ButtonChild("ReviveBtn", ReviveUI, "ReviveBtn");
+        ButtonChild("SkipBtn", ReviveUI, "SkipBtn");
         ReviveUI.SetActive(false);
 
         GameOverUI = Child("GameOverUI", canvas, Vector3.zero);
@@ -191,25 +200,25 @@ public class MainScene
         GameNameTxt.AddComponent<Text>().text = "STAIRS";
         BestScoreTxt = Child("BestScoreTxt", GameOverUI, Vector3.zero).AddComponent<Text>();
         ShareImage = Child("ShareImage", GameOverUI, Vector3.zero).AddComponent<RawImage>();
-        FreeCoinsBtn = Child("FreeCoinsBtn", GameOverUI, Vector3.zero);
-        DailyRewardBtn = Child("DailyRewardBtn", GameOverUI, Vector3.zero).AddComponent<Button>();
+        FreeCoinsBtn = ButtonChild("FreeCoinsBtn", GameOverUI, "FreeCoinsBtn");
+        DailyRewardBtn = ButtonChild("DailyRewardBtn", GameOverUI, "DailyRewardBtn").AddComponent<Button>();
         DailyRewardTxt = Child("DailyRewardText", DailyRewardBtn.gameObject, Vector3.zero).AddComponent<Text>();
-        PlayBtn = Child("PlayBtn", GameOverUI, Vector3.zero);
-        RestartBtn = Child("RestartBtn", GameOverUI, Vector3.zero);
-        ShareBtn = Child("ShareBtn", GameOverUI, Vector3.zero);
+        PlayBtn = ButtonChild("PlayBtn", GameOverUI, "PlayBtn");
+        RestartBtn = ButtonChild("RestartBtn", GameOverUI, "RestartBtn", 0.5f);
+        ShareBtn = ButtonChild("ShareBtn", GameOverUI, "ShareBtn");
         var services = Child("ServicesBtns", GameOverUI, Vector3.zero);
         ServicesAnim = services.AddComponent<Animator>();
         foreach (var name in new[] { "RateAppBtn", "FacebookBtn", "CharacterBtn", "SettingBtn" })
         {
-            Child(name, services, Vector3.zero);
+            ButtonChild(name, services, name);
         }
         var settings = Child("SettingBtns", GameOverUI, Vector3.zero);
         SettingAnim = settings.AddComponent<Animator>();
-        SoundOnBtn = Child("SoundOnBtn", settings, Vector3.zero);
-        var soundOffBtn = Child("SoundOffBtn", settings, Vector3.zero);
-        MusicOnBtn = Child("MusicOnBtn", settings, Vector3.zero);
-        var musicOffBtn = Child("MusicOffBtn", settings, Vector3.zero);
-        Child("BackBtn", settings, Vector3.zero);
+        SoundOnBtn = ButtonChild("SoundOnBtn", settings, "ToggleSound");
+        var soundOffBtn = ButtonChild("SoundOffBtn", settings, "ToggleSound");
+        MusicOnBtn = ButtonChild("MusicOnBtn", settings, "ToggleMusic");
+        var musicOffBtn = ButtonChild("MusicOffBtn", settings, "ToggleMusic");
+        ButtonChild("BackBtn", settings, "BackBtn");
 
         RewardPanel = Child("RewardPanel", canvas, Vector3.zero);
         RewardTxt = Child("RewardTxt", RewardPanel, Vector3.zero).AddComponent<Text>();
@@ -292,6 +301,16 @@ public class MainScene
             shape.AddComponent<BoxCollider>().size = colliderSize.Value;
         }
         return shape;
+    }
+
+    /// <summary>
+    /// A button under parent whose click calls the UIManager method with args.
+    /// </summary>
+    private GameObject ButtonChild(string name, GameObject parent, string method, params object[] args)
+    {
+        var button = Child(name, parent, Vector3.zero);
+        Buttons.Add((button, method, args));
+        return button;
     }
 
     private static GameObject Child(string name, GameObject parent, Vector3 localPosition)

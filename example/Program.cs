@@ -4,13 +4,15 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BeltezaGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
-    private const string Usage = "commands: wait S | click NAME [ARG] | press X | drag X S | release | seed N";
+    private const string Usage = "commands: wait S | click NAME | press X | drag X S | release | seed N";
 
     private static float fingerX = 0.5f;
 
@@ -43,7 +45,7 @@ public static class Program
             {
                 Run(words);
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is OverflowException)
             {
                 Console.WriteLine(Usage);
             }
@@ -64,7 +66,7 @@ public static class Program
                 Host.Run(Number(words[1]));
                 break;
             case "click":
-                Click(words[1], words.Skip(2).Select(w => (object)Number(w)).ToArray());
+                Click(words[1]);
                 break;
             case "press":
                 MoveFinger(Number(words[1]));
@@ -92,18 +94,33 @@ public static class Program
     }
 
     /// <summary>
-    /// A button press: the button's sound, then the UIManager method the button is wired to.
+    /// A press of the shown, interactable button wired to the UIManager method name: the button's sound, then the
+    /// method with the button's argument.
     /// </summary>
-    private static void Click(string name, object[] args)
+    private static void Click(string name)
     {
-        var method = typeof(UIManager).GetMethod(name);
-        if (UIManager.Instance == null || method == null)
+        if (UIManager.Instance == null || !MainScene.Last.Buttons.Any(b => b.Method == name))
         {
             Console.WriteLine("no button " + name + " here");
             return;
         }
+        var pressable = MainScene.Last.Buttons.Where(b => b.Method == name && b.Button.activeInHierarchy
+            && (b.Button.GetComponent<Button>() == null || b.Button.GetComponent<Button>().interactable)).ToArray();
+        if (pressable.Length == 0)
+        {
+            Console.WriteLine(name + " can't be pressed now");
+            return;
+        }
         UIManager.Instance.PlayButtonSound();
-        method.Invoke(UIManager.Instance, args);
+        try
+        {
+            typeof(UIManager).GetMethod(name).Invoke(UIManager.Instance, pressable[0].Args);
+        }
+        catch (TargetInvocationException e)
+        {
+            // As in the engine, a handler's exception is logged and the game goes on.
+            Debug.LogError(e.InnerException);
+        }
     }
 
     private static void MoveFinger(float x)

@@ -68,11 +68,25 @@ public abstract class GameTest
     }
 
     /// <summary>
+    /// Plays on clear stairs until the ball falls, skips the revive where one is offered, and waits for the
+    /// game-over buttons.
+    /// </summary>
+    protected static void PlayToGameOver(Action setup = null)
+    {
+        PlayClear(setup);
+        SteerOff();
+        Host.Run(1);
+        Type("click SkipBtn");
+        Host.Run(0.6f);
+    }
+
+    /// <summary>
     /// Ends the program and starts it again on the same save folder.
     /// </summary>
     protected void NewRun()
     {
         Host.Reset();
+        GameManager.isRestart = false;
         Host.SetPersistentDataPath(SaveFolder);
         MainScene.Register();
         Load();

@@ -35,6 +35,7 @@ public class JobTests : GameTest
     public void PlayHopsStairToStairScoringEachPlainHop()
     {
         PlayClear();
+        Type("click SkipBtn");
         Assert.Equal(GameState.Playing, Game.GameState);
         Assert.Equal(3, Hearts);
         Host.Run(Hop / 2);
@@ -134,7 +135,6 @@ public class JobTests : GameTest
         Assert.False(Scene.ReviveUI.activeSelf);
 
         Load();
-        Type("click PlayBtn");
         SteerOff();
         Host.Run(1);
         Type("click SkipBtn");
@@ -165,8 +165,9 @@ public class JobTests : GameTest
         AdNetwork.SetRewardedReady(false);
         PlayClear();
         SteerOff();
+        Host.Run(0.6f);
         var oldGame = Game;
-        Type("click RestartBtn 0.5");
+        Type("click RestartBtn");
         Host.Run(0.6f);
 
         Assert.NotSame(oldGame, Game);
@@ -315,7 +316,7 @@ public class JobTests : GameTest
     [Fact]
     public void ShareRateAndFacebookHandOnTheScreenshotAndTheStorePage()
     {
-        Load();
+        PlayToGameOver();
         Type("click ShareBtn");
         Assert.Equal(ShareManager.Instance.ScreenshotPath, ShareSheet.LastFile);
         Assert.Contains(ShareManager.Instance.AppUrl, ShareSheet.LastText);
@@ -329,8 +330,10 @@ public class JobTests : GameTest
     [Fact]
     public void TheDailyRewardGivesCoinsAndStartsTheCountdown()
     {
-        Load();
+        PlayToGameOver();
         Assert.Equal("Grap", Scene.DailyRewardTxt.text);
+        Type("click DailyRewardBtn");
+        Host.Run(0.6f);
         Type("click DailyRewardBtn");
         Host.Run(0.6f);
 
@@ -344,7 +347,7 @@ public class JobTests : GameTest
     [Fact]
     public void FreeCoinsHideTheButtonAndTheRewardedAdGivesCoins()
     {
-        Load();
+        PlayToGameOver();
         int shown = AdNetwork.RewardedShown;
         Type("click FreeCoinsBtn");
         Assert.False(Scene.FreeCoinsBtn.activeSelf);
@@ -364,7 +367,7 @@ public class JobTests : GameTest
         Host.Run(1.5f);
         Assert.Equal(shown, AdNetwork.InterstitialsShown);
 
-        Type("click RestartBtn 0.5");
+        Type("click RestartBtn");
         Host.Run(0.6f);
         SteerOff();
         Host.Run(0.5f);

@@ -70,6 +70,16 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void PassedStairsAreLaidAheadAgainAtTopSpeed()
+    {
+        PlayClear();
+        Ball.MinimumMovingPoints();
+        Host.Run(4.5f);
+        Assert.Equal(PlayerState.Living, Ball.PlayerState);
+        Assert.True(Stairs().Count(s => s.transform.position.z > Ball.transform.position.z) >= 10);
+    }
+
+    [Fact]
     public void AMysteryBoxOpenedWhileAnEventRunsDoesNothing()
     {
         PlayWithEvent(MysteryBoxEventType.Fill_Coin);
@@ -177,7 +187,14 @@ public class RuleTests : GameTest
     [Fact]
     public void TheDailyRewardCountdownIsKeptAndEndsWhenItsTimeHasPassed()
     {
-        Load();
+        PlayToGameOver(() => Set(DailyRewardManager.Instance, "hoursBetweenRewards", -1f));
+        Type("click DailyRewardBtn");
+        NewRun();
+        Assert.True(DailyRewardManager.Instance.CanRewardNow());
+        Assert.Equal("Grap", Scene.DailyRewardTxt.text);
+        Assert.True(Scene.DailyRewardBtn.interactable);
+
+        PlayToGameOver();
         Type("click DailyRewardBtn");
         Host.Frame();
         AssertCountingDown();
@@ -185,13 +202,6 @@ public class RuleTests : GameTest
         AssertCountingDown();
         NewRun();
         AssertCountingDown();
-
-        Set(DailyRewardManager.Instance, "hoursBetweenRewards", -1f);
-        Type("click DailyRewardBtn");
-        NewRun();
-        Assert.True(DailyRewardManager.Instance.CanRewardNow());
-        Assert.Equal("Grap", Scene.DailyRewardTxt.text);
-        Assert.True(Scene.DailyRewardBtn.interactable);
     }
 
     [Theory]
@@ -216,14 +226,15 @@ public class RuleTests : GameTest
         PlayClear();
         Game.CreateCoin(Slot(0), StairAhead(1));
         ScoreManager.Instance.AddScore(50);
-        Type("click ToggleSound");
-        Type("click ToggleMusic");
         Host.Run(Hop + 0.05f);
         SteerOff();
         int best = ScoreManager.Instance.BestScore;
+        Host.Run(0.6f);
+        Type("click ToggleSound");
+        Type("click ToggleMusic");
 
         var oldGame = Game;
-        Type("click RestartBtn 0");
+        Type("click RestartBtn");
         RunUntil(() => Game != oldGame);
         Host.Frame();
         Assert.Equal((GameState.Playing, 0, best, 1), (Game.GameState, ScoreManager.Instance.Score, ScoreManager.Instance.BestScore, CoinManager.Instance.Coins));
