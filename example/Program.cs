@@ -99,12 +99,13 @@ public static class Program
     /// </summary>
     private static void Click(string name)
     {
-        if (UIManager.Instance == null || !MainScene.Last.Buttons.Any(b => b.Method == name))
+        var wired = MainScene.Last.Buttons.Where(b => b.Method == name).ToArray();
+        if (UIManager.Instance == null || wired.Length == 0)
         {
             Console.WriteLine("no button " + name + " here");
             return;
         }
-        var pressable = MainScene.Last.Buttons.Where(b => b.Method == name && b.Button.activeInHierarchy
+        var pressable = wired.Where(b => b.Button.activeInHierarchy
             && (b.Button.GetComponent<Button>() == null || b.Button.GetComponent<Button>().interactable)).ToArray();
         if (pressable.Length == 0)
         {

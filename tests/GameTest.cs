@@ -21,12 +21,9 @@ public abstract class GameTest
 
     protected GameTest()
     {
-        Host.Reset();
-        Host.SetPersistentDataPath(SaveFolder);
+        StartProgram();
         UnityEngine.Random.InitState(1);
-        GameManager.isRestart = false;
         AdNetwork.SetRewardedReady(true);
-        MainScene.Register();
     }
 
     protected static MainScene Scene => MainScene.Last;
@@ -85,11 +82,19 @@ public abstract class GameTest
     /// </summary>
     protected void NewRun()
     {
-        Host.Reset();
-        GameManager.isRestart = false;
-        Host.SetPersistentDataPath(SaveFolder);
-        MainScene.Register();
+        StartProgram();
         Load();
+    }
+
+    /// <summary>
+    /// What a program start leaves: a fresh engine on this test's save folder, no restart pending.
+    /// </summary>
+    private void StartProgram()
+    {
+        Host.Reset();
+        Host.SetPersistentDataPath(SaveFolder);
+        GameManager.isRestart = false;
+        MainScene.Register();
     }
 
     /// <summary>
