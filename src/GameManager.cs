@@ -649,9 +649,9 @@ public class GameManager : MonoBehaviour
             Color startColor = waterMaterial.color;
             Color endColor = waterColors[newIndex];
             float t = 0.0f;
-            // The state is checked only between full fades, so a fade in progress runs for its
-            // whole waterColorLerpTime even after the game ends.
-            while (t < waterColorLerpTime)
+            // The state is checked every frame, so a fade ends as soon as play stops; after a revive
+            // only the loop that PlayingGame starts again writes the colour.
+            while (t < waterColorLerpTime && gameState == GameState.Playing)
             {
                 t += Time.deltaTime;
                 float factor = t / waterColorLerpTime;
@@ -704,6 +704,7 @@ public class GameManager : MonoBehaviour
                 if (viewportPos.y <= -0.1f)
                 {
                     activeObstacles.Remove(activeObstacles[i]);
+                    i--;
                     yield return null;
                 }
                 else if (activeObstacles[i].transform.position.z < minDistance)
@@ -755,6 +756,7 @@ public class GameManager : MonoBehaviour
                 if (viewportPos.y <= -0.1f)
                 {
                     activeCoins.Remove(activeCoins[i]);
+                    i--;
                     yield return null;
                 }
                 else if (activeCoins[i].transform.position.z < minDistance)
@@ -829,6 +831,7 @@ public class GameManager : MonoBehaviour
                 if (itemPos <= PlayerController.Instance.transform.position.z + StairSize.z)
                 {
                     activeItems.Remove(activeItems[i]);
+                    i--;
                     yield return null;
                 }
                 else if (activeItems[i].transform.position.z < minDistance)
@@ -895,6 +898,7 @@ public class GameManager : MonoBehaviour
                 if (stairPos <= PlayerController.Instance.transform.position.z + StairSize.z)
                 {
                     activeStairs.Remove(activeStairs[i]);
+                    i--;
                     yield return null;
                 }
                 else if (activeStairs[i].transform.position.z < minDistance)
@@ -948,6 +952,7 @@ public class GameManager : MonoBehaviour
                 if (stairPos <= PlayerController.Instance.transform.position.z + StairSize.z * 2)
                 {
                     activeStairs.Remove(activeStairs[i]);
+                    i--;
                     yield return null;
                 }
                 else if (activeStairs[i].transform.position.z < minDistance)

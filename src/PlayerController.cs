@@ -363,6 +363,12 @@ public class PlayerController : MonoBehaviour
                 transform.RotateAround(transform.position, Vector3.right, tAngle);
 
                 yield return null;
+
+                // A ball that died mid-hop stops here, so its landing is never checked.
+                if(playerState != PlayerState.Living)
+                {
+                    yield break;
+                }
             }
 
             // Set curent stair pos.

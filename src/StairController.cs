@@ -99,10 +99,11 @@ public class StairController : MonoBehaviour
 
         if (createDoubleScoreObject)
         {
-            // The bonus-score slot is not removed from listTransform, so the later item may land
-            // on the same slot; FillingObstacles looks it up again by position.
+            // The bonus-score slot is taken out of listTransform like any other, so no later item
+            // or fill lands on it.
             var index = Random.Range(0, listTransform.Count);
             GameManager.Instance.CreateBonusScore(listTransform[index].localPosition, transform);
+            listTransform.Remove(listTransform[index]);
 
             yield return null;
         }
@@ -189,9 +190,7 @@ public class StairController : MonoBehaviour
     {
         var index = Random.Range(0, listTransform.Count);
         
-        // TransformPoint is applied to the slot's own localPosition, giving a point offset from
-        // the slot, not the slot's world position.
-        var worldPos = listTransform[index].TransformPoint(listTransform[index].localPosition);
+        var worldPos = listTransform[index].position;
         GameManager.Instance.CreateCoinExplodeEffect(worldPos);
 
         yield return null;
@@ -246,7 +245,7 @@ public class StairController : MonoBehaviour
             count--;
 
             var index = Random.Range(0, listTransform.Count);
-            var origin = listTransform[index].TransformPoint(listTransform[index].localPosition);
+            var origin = listTransform[index].position;
 
             GameManager.Instance.CreateCubeExplodeEffect(origin);
             yield return null;

@@ -364,8 +364,8 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call starts its own coroutine, so picking up a second magnet runs two countdowns on the
-    /// same image, and the first to finish hides it.
+    /// Each call starts its own coroutine; PlayerController.EnableMagnetMode calls it only while magnet
+    /// mode is off, so one countdown runs on the image at a time.
     /// </summary>
     private IEnumerator CoutingDownMagnetTime(float time)
     {

@@ -94,6 +94,7 @@ public class WaterPlaneGenerator : MonoBehaviour
         }
 
         mf.mesh.vertices = verts;
+        mf.mesh.RecalculateNormals();
     }
 
     private float CalculateHeight(float x, float y)

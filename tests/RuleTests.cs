@@ -169,13 +169,13 @@ public class RuleTests : GameTest
     {
         Load(() =>
         {
-            Set(Game, "minObstacleNumber", 4);
-            Set(Game, "maxObstacleNumber", 4);
+            Set(Game, "minObstacleNumber", 3);
+            Set(Game, "maxObstacleNumber", 3);
             Set(Game, "itemData", new[] { Item(ItemType.Coin, 1, 0) });
         });
         NewStairs(20);
         var stairs = Stairs().Skip(5).ToList();
-        Assert.Contains(stairs, s => Obstacles(s).Length == 4);
+        Assert.Contains(stairs, s => Obstacles(s).Length == 3);
         Assert.All(stairs, s =>
         {
             var xs = Obstacles(s).Select(o => o.transform.localPosition.x).ToList();

@@ -35,6 +35,28 @@ namespace UnityEngine
         public void SetUVs(int channel, List<Vector2> inUVs) => uvs = inUVs.ToArray();
 
         public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
+
+        /// <summary>
+        /// Each vertex's normal becomes the normalized sum of its triangles' face normals (area-weighted).
+        /// </summary>
+        public void RecalculateNormals()
+        {
+            normals = new Vector3[verts.Length];
+            for (int i = 0; i + 2 < triangles.Length; i += 3)
+            {
+                Vector3 a = verts[triangles[i + 1]] - verts[triangles[i]];
+                Vector3 b = verts[triangles[i + 2]] - verts[triangles[i]];
+                var face = new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+                for (int k = i; k < i + 3; k++)
+                {
+                    normals[triangles[k]] += face;
+                }
+            }
+            for (int i = 0; i < normals.Length; i++)
+            {
+                normals[i] = normals[i].normalized;
+            }
+        }
     }
 
     /// <summary>
