@@ -207,7 +207,7 @@ namespace UnityEngine
             return n == 0 ? identity : new Quaternion(x / n, y / n, z / n, w / n);
         }
 
-        private static Vector3 Cross(Vector3 a, Vector3 b)
+        internal static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }

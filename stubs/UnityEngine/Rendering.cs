@@ -46,7 +46,7 @@ namespace UnityEngine
             {
                 Vector3 a = verts[triangles[i + 1]] - verts[triangles[i]];
                 Vector3 b = verts[triangles[i + 2]] - verts[triangles[i]];
-                var face = new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+                Vector3 face = Quaternion.Cross(a, b);
                 for (int k = i; k < i + 3; k++)
                 {
                     normals[triangles[k]] += face;
