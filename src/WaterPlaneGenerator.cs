@@ -8,7 +8,6 @@ public class WaterPlaneGenerator : MonoBehaviour
 {
 
     private MeshFilter meshFilter;
-    private MeshFilter mf;
 
     private float xOffset;
     private float yOffset;
@@ -30,8 +29,6 @@ public class WaterPlaneGenerator : MonoBehaviour
     {
         meshFilter = GetComponent<MeshFilter>();
         meshFilter.mesh = GenerateMesh();
-
-        mf = GetComponent<MeshFilter>();
     }
 
     void Update()
@@ -84,17 +81,17 @@ public class WaterPlaneGenerator : MonoBehaviour
 
     private void MakeNoise()
     {
-        // mf.mesh returns the instance created in Start; heights are recomputed from x and z, so
-        // earlier heights do not accumulate.
-        Vector3[] verts = mf.mesh.vertices;
+        // meshFilter.mesh returns the instance created in Start; heights are recomputed from x and
+        // z, so earlier heights do not accumulate.
+        Vector3[] verts = meshFilter.mesh.vertices;
 
         for (int i = 0; i < verts.Length; i++)
         {
             verts[i].y = CalculateHeight(verts[i].x, verts[i].z) * streng;
         }
 
-        mf.mesh.vertices = verts;
-        mf.mesh.RecalculateNormals();
+        meshFilter.mesh.vertices = verts;
+        meshFilter.mesh.RecalculateNormals();
     }
 
     private float CalculateHeight(float x, float y)
