@@ -661,7 +661,7 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    private IEnumerator PlayerParticle(ParticleSystem par)
+    private IEnumerator PlayParticle(ParticleSystem par)
     {
         par.Play();
 
@@ -1147,7 +1147,7 @@ public class GameManager : MonoBehaviour
         var coinExplode = GetCoinExplode();
         coinExplode.gameObject.SetActive(true);
         coinExplode.transform.position = worldPos;
-        StartCoroutine(PlayerParticle(coinExplode));
+        StartCoroutine(PlayParticle(coinExplode));
     }
 
     public void CreateMysteryBoxExplodeEffect(Vector3 worldPos)
@@ -1155,7 +1155,7 @@ public class GameManager : MonoBehaviour
         var mysteryBoxExplode = GetMysteryExplode();
         mysteryBoxExplode.gameObject.SetActive(true);
         mysteryBoxExplode.transform.position = worldPos;
-        StartCoroutine(PlayerParticle(mysteryBoxExplode));
+        StartCoroutine(PlayParticle(mysteryBoxExplode));
     }
 
     public void CreateBonusScoreExplodeEffect(Vector3 worldPos)
@@ -1166,7 +1166,7 @@ public class GameManager : MonoBehaviour
         // Bonus score particles are turned to face a fixed direction each time, because reused
         // instances keep their last rotation.
         bonusScoreExplode.transform.eulerAngles = new Vector3(270, 0, 0);
-        StartCoroutine(PlayerParticle(bonusScoreExplode));
+        StartCoroutine(PlayParticle(bonusScoreExplode));
     }
 
     public void CreateHeartExplodeEffect(Vector3 worldPos)
@@ -1174,7 +1174,7 @@ public class GameManager : MonoBehaviour
         var heartExplode = GetHeartExplode();
         heartExplode.gameObject.SetActive(true);
         heartExplode.transform.position = worldPos;
-        StartCoroutine(PlayerParticle(heartExplode));
+        StartCoroutine(PlayParticle(heartExplode));
     }
 
     public void CreateMagnetExplodeEffect(Vector3 worldPos)
@@ -1182,7 +1182,7 @@ public class GameManager : MonoBehaviour
         var magnetExplode = GetMagnetExplode();
         magnetExplode.gameObject.SetActive(true);
         magnetExplode.transform.position = worldPos;
-        StartCoroutine(PlayerParticle(magnetExplode));
+        StartCoroutine(PlayParticle(magnetExplode));
     }
 
     public void CreateCubeExplodeEffect(Vector3 worldPos)
@@ -1190,7 +1190,7 @@ public class GameManager : MonoBehaviour
         var cubeExplode = GetCubeExplode();
         cubeExplode.gameObject.SetActive(true);
         cubeExplode.transform.position = worldPos;
-        StartCoroutine(PlayerParticle(cubeExplode));
+        StartCoroutine(PlayParticle(cubeExplode));
     }
     #endregion
 
