@@ -117,7 +117,7 @@ public class GameManager : MonoBehaviour
     private List<ItemController> listMagnetControl = new List<ItemController>();
 
     private List<ObstacleController> listObstacleControl = new List<ObstacleController>();
-    private List<TextMeshController> textMeshControl = new List<TextMeshController>();
+    private List<TextMeshController> listTextMeshControl = new List<TextMeshController>();
 
     private Vector3 nextStairPos = Vector3.zero;
 
@@ -459,7 +459,7 @@ public class GameManager : MonoBehaviour
     private TextMeshController GetTextMeshControl()
     {
 
-        foreach (var i in textMeshControl)
+        foreach (var i in listTextMeshControl)
         {
             if (!i.gameObject.activeInHierarchy)
             {
@@ -470,7 +470,7 @@ public class GameManager : MonoBehaviour
         var newTextMeshControl = Instantiate(textMeshPrefab, Vector3.zero, Quaternion.identity).GetComponent<TextMeshController>();
         newTextMeshControl.gameObject.SetActive(false);
 
-        textMeshControl.Add(newTextMeshControl);
+        listTextMeshControl.Add(newTextMeshControl);
 
         return newTextMeshControl;
     }
